@@ -334,7 +334,7 @@ namespace BelneLin
 
                 case 0x63: // Set Time Interval, Zone Id (TimeScheduleId)
                     // Data[2] holds the day mask in bits 0-6 and the disabled flag in bit 7.
-                    sb.AppendFormat(" Zone: {0}, Interval: {1}, Disabled: {2}", Data[0], Data[1], (Data[2] == 0x80 ? "Yes" : "No"));
+                    sb.AppendFormat(" Zone: {0}, Interval: {1}, Disabled: {2}", Data[0], Data[1], ((Data[2] & 0x80) == 0x80 ? "Yes" : "No"));
 
                     sb.Append(", Days Valid: ");
                     for (int x = 6; x >= 0; x--)  // this is bits stored the wrong order

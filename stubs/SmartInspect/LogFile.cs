@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Gurock.SmartInspect;
 
 namespace Gurock.SmartInspect.SDK
 {

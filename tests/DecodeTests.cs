@@ -99,11 +99,9 @@ namespace BelneLin.Tests
         [InlineData("64 00", "RejectNoTimezone/External\t               ")]
         public void EventReportsShowAcceptRejectOriginAndFlags(string statusAndFlags, string columns)
         {
-            var card = string.Join(" ", Enumerable.Repeat("00", 15)) + " 2A";
-
             Assert.Equal(
                 columns + "(00-00-00-00-00-00-00-00-00-00-00-00-00-00-00-2A) [03/15/24 10:30:45]",
-                Response("16 01 0C DA 28 03 0F 0A 1E 2D " + statusAndFlags + " " + card + " 00 00"));
+                Response("16 01 0C DA 28 03 0F 0A 1E 2D " + statusAndFlags + " " + SilLog.Card + " 00 00"));
         }
     }
 }

@@ -17,8 +17,6 @@ namespace BelneLin.Tests
     {
         private const string Header = "03/15/26 10:30:00 ";
 
-        private static readonly string Card = string.Join(" ", Enumerable.Repeat("00", 15)) + " 2A";
-
         private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
         private readonly frmMain form = new frmMain();
@@ -78,8 +76,8 @@ namespace BelneLin.Tests
                 (100, "Controller 1 Transmitting IV: " + SilLog.Hex(SilLog.Frame(1, 0x22, 0xA0, 0xDE, 0xA7, 0xAD))),
                 (350, "Controller 1 Received 16 01 01 01 00 18"),
                 (400, "Controller 12 Transmitted " + SilLog.Hex(SilLog.Frame(12, 0xA0))),
-                (650, "Controller 12 Received 16 01 0C CA 28 03 0F 0A 1E 2D 21 08 " + Card + " 00 00"),
-                (700, "Controller 12 Received 16 01 0C CA 28 03 0F 0A 1E 2D 00 00 " + Card + " 00 00"),
+                (650, "Controller 12 Received 16 01 0C CA 28 03 0F 0A 1E 2D 21 08 " + SilLog.Card + " 00 00"),
+                (700, "Controller 12 Received 16 01 0C CA 28 03 0F 0A 1E 2D 00 00 " + SilLog.Card + " 00 00"),
                 (900, "Controller 2 TCP Configuration (0xC0) sent: " + SilLog.Hex(config)));
         }
 

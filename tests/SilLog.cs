@@ -13,6 +13,9 @@ namespace BelneLin.Tests
     {
         public static readonly DateTime T0 = new DateTime(2026, 3, 15, 10, 30, 0);
 
+        /// <summary>The 16 card data bytes of the event reports in the tests.</summary>
+        public static readonly string Card = string.Join(" ", Enumerable.Repeat("00", 15)) + " 2A";
+
         public static string Write(string folder, params (double ms, string title)[] entries)
         {
             var path = Path.Combine(folder, Guid.NewGuid() + ".sil");

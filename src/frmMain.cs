@@ -501,7 +501,13 @@ namespace BelneLin
             }
 
             // The pickers are preset to the file's span but left unchecked, so nothing is filtered
-            // until the user ticks one.
+            // until the user ticks one. A file with no log entry has no span, and they show the
+            // current time.
+            if (min > max)
+            {
+                min = max = DateTime.Now;
+            }
+
             this.dtpStart.Value = min;
             this.dtpStart.Checked = false;
             this.dtpEnd.Value = max;

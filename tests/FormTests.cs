@@ -124,6 +124,9 @@ namespace BelneLin.Tests
             Assert.Equal(SilLog.T0.AddSeconds(5), end.Value);
             Assert.False(start.Checked);
             Assert.False(end.Checked);
+
+            // A log with no entry has no span to preset.
+            Assert.Empty((Dictionary<int, ControllerData>)this.Call("FindControllerAddresses", SilLog.Write(this.folder)));
         }
 
         [Fact]

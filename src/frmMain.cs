@@ -748,8 +748,8 @@ namespace BelneLin
                         }
                     }
 
-                    // ASCII text survives this round trip unchanged.
-                    var bytes = Encoding.Default.GetBytes(newTxt.ToString());
+                    // Any text survives this UTF-8 round trip unchanged.
+                    var bytes = Encoding.UTF8.GetBytes(newTxt.ToString());
                     txt = Encoding.UTF8.GetString(bytes);
                 }
                 else

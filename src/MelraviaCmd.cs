@@ -19,10 +19,10 @@ namespace BelneLin
             int checkSum = 0;
 
             Address = 0;
-            CmdCode = (byte) 0xFF;
+            CmdCode = 0xFF;
             int offset = 0;
             byte prevByte = 0;
-            int numStuffedDbytes = 0;
+            int numStuffedBytes = 0;
 
             LogTime = logTime;
             this.controllerId = ctrlId;
@@ -52,7 +52,7 @@ namespace BelneLin
                 // pair.
                 if (b == 0x01 && prevByte == 0x10)
                 {
-                    numStuffedDbytes++;
+                    numStuffedBytes++;
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace BelneLin
 
             // Each dropped 0x01 was still added to the sum, so the sum may differ from the stored
             // checksum by up to one per stuffed pair.
-            IsValid = (Math.Abs(checkSum - CheckSum) <= numStuffedDbytes);
+            IsValid = (Math.Abs(checkSum - CheckSum) <= numStuffedBytes);
         }
 
         /// <summary>
@@ -303,8 +303,8 @@ namespace BelneLin
 
                 case 0xd7: // Delete Stored Card
                     {
-                        var card2 = CardFromBytes(Data, 8);
-                        sb.AppendFormat(" Card: {0}\t", card2);
+                        var card = CardFromBytes(Data, 8);
+                        sb.AppendFormat(" Card: {0}\t", card);
                     }
                     break;
 

@@ -269,13 +269,13 @@ namespace BelneLin
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Controller Mode: {((bytes[23] == 0) ? "Server" : "Client")} ({bytes[23]})\r\n");
                                 // Ports are little-endian, with the low byte first. Example: bytes
                                 // 0x90, 0x1F give 0x1F90 = 8080.
-                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Server Port: {(int)bytes[25] << 8 | bytes[24]}\r\n");
+                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Server Port: {bytes[25] << 8 | bytes[24]}\r\n");
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Keypad Config: {bytes[27]:x2}\r\n");
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config ASC IP: {bytes[28]}.{bytes[29]}.{bytes[30]}.{bytes[31]}\r\n");
-                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Client Port: {(int)bytes[75] << 8 | bytes[74]}\r\n");
+                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Client Port: {bytes[75] << 8 | bytes[74]}\r\n");
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Remote Host IP:{bytes[28]}.{bytes[29]}.{bytes[30]}.{bytes[31]}\r\n");
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config DNS:{bytes[111]}.{bytes[112]}.{bytes[113]}.{bytes[114]}\r\n");
-                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config IP Packet Timeout: {(int)bytes[117] << 8 | bytes[116]}\r\n");
+                                sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config IP Packet Timeout: {bytes[117] << 8 | bytes[116]}\r\n");
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config DHCP: {((bytes[118] == 0) ? "Off" : "On")} ({bytes[118]})\r\n");
                                 // The four password bytes are printed as hex, with no separators.
                                 sb.AppendFormat($"{logLine.Timestamp:MM/dd/yy HH:mm:ss} ({diff.TotalMilliseconds:000000.00}ms) [{controllerNo}] Config Password: {bytes[124]:X2}{bytes[125]:X2}{bytes[126]:X2}{bytes[127]:X2}\r\n");
@@ -293,7 +293,7 @@ namespace BelneLin
                 {
                     // latestMessage holds the title of the last in-range entry reached, which
                     // points to the line that failed.
-                    _ = MessageBox.Show("Exception during processing: " + ex.Message + " Message:" +  latestMessage);
+                    MessageBox.Show("Exception during processing: " + ex.Message + " Message:" + latestMessage);
                 }
             }
         }
@@ -305,7 +305,6 @@ namespace BelneLin
         {
             var s = "";
             var startMsg = "Received ";
-            var startMsgLen = startMsg.Length;
             var index = txt.IndexOf(startMsg, StringComparison.Ordinal);
             if (index > -1)
             {
@@ -403,7 +402,6 @@ namespace BelneLin
 
             if (index > 0)
             {
-                var len = txt.Length;
                 s = txt.Substring(index + startMsgLen);
             }
 
@@ -557,8 +555,8 @@ namespace BelneLin
                 {
                     // The year is an offset from 1984, so 40 gives 2024. An impossible date, such
                     // as month 0, falls back to 1970-01-01 as a marker value.
-                    eventTimeLocal = new DateTime((1984 + (int)messageDataBytes[0]), (int)messageDataBytes[1], (int)messageDataBytes[2],
-                                                  (int)messageDataBytes[3], (int)messageDataBytes[4], (int)messageDataBytes[5], DateTimeKind.Local);
+                    eventTimeLocal = new DateTime(1984 + messageDataBytes[0], messageDataBytes[1], messageDataBytes[2],
+                                                  messageDataBytes[3], messageDataBytes[4], messageDataBytes[5], DateTimeKind.Local);
                 }
                 catch (Exception)
                 {
@@ -748,9 +746,7 @@ namespace BelneLin
                         }
                     }
 
-                    // Any text survives this UTF-8 round trip unchanged.
-                    var bytes = Encoding.UTF8.GetBytes(newTxt.ToString());
-                    txt = Encoding.UTF8.GetString(bytes);
+                    txt = newTxt.ToString();
                 }
                 else
                 {
